@@ -203,7 +203,7 @@ public class DynHUD : Script
 
     public void gfxDraw(Object sender, GraphicsEventArgs e)
     {
-        if (Player.Character.Health > 0)
+        if (Player.Character.Health >= 0)
         {
             if (Player.Character.Health < HP)
             {
