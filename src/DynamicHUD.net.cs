@@ -157,7 +157,7 @@ public class DynHUD : Script
         // Second heart sound: fires once per main beat, when BeatForce has decayed enough after
         // BeatProcessor set it to 100. Faster heart rates raise BeatSpeed and so the threshold; at
         // BeatSpeed 0, 100/1.1 falls below 25 within 15 ticks.
-        if ((BeatForce >= 25 + BeatSpeed) && (Beat == 1))
+        if ((BeatForce < 25 + BeatSpeed) && (Beat == 1))
         {
             BeatForce = 65;
             Beat = 0;
