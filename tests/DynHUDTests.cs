@@ -55,6 +55,57 @@ public class DynHUDTests
         Assert.Null(Game.Shown);
     }
 
+    [Fact]
+    public void BeatsSetVolumesFromPressureAndStaySilentWhenFadedOrDead()
+    {
+        var hud = Load();
+        hud.Frame(16);
+        ped.Health = 80;
+        ped.isShooting = true;  // keeps HRMod at its cap, so the pressure stays at 0.2 + 0.5
+        Run(hud, 80);
+        Assert.Equal(0.7F, DynHUD.BPressure, 4);
+        Assert.Equal(0.4F * 0.5F * 0.7F, Field<WaveChannel32>(hud, "BeatChannel").Volume, 4);
+        Assert.Equal(0.1F * 0.5F * 0.7F, Field<WaveChannel32>(hud, "Beat2Channel").Volume, 4);
+
+        Game.FadedOut = true;
+        ped.Health = 60;
+        Run(hud, 80);
+        Game.FadedOut = false;
+        ped.Health = 0;
+        Run(hud, 80);
+        Assert.Equal(0.4F * 0.5F * 0.7F, Field<WaveChannel32>(hud, "BeatChannel").Volume, 4);
+        Assert.Equal(0.1F * 0.5F * 0.7F, Field<WaveChannel32>(hud, "Beat2Channel").Volume, 4);
+    }
+
+    [Fact]
+    public void HeartRateFollowsExertionAndDamageAndDecaysToRest()
+    {
+        var hud = Load();
+        var beat = Field<Timer>(hud, "BeatTimer");
+        hud.Frame(16);
+        Assert.Equal(1071, beat.Interval);
+        ped.isShooting = true;
+        Run(hud, 3);
+        Assert.Equal(846, beat.Interval);
+        ped.isShooting = false;
+        Run(hud, 500);
+        Assert.Equal(0, Field<int>(hud, "HRMod"));
+        Assert.Equal(1071, beat.Interval);
+
+        ped.Animation.Playing = "move_rifle sprint_turn_l";
+        ped.InMelee = true;
+        hud.Frame(16);
+        Assert.Equal(5, Field<int>(hud, "HRMod"));
+        ped.Animation.Playing = "move_player run";
+        ped.InMelee = false;
+        hud.Frame(16);
+        Assert.Equal(4, Field<int>(hud, "HRMod"));
+
+        ped.Health = 10;
+        Run(hud, 2);
+        Assert.Equal(306, beat.Interval);
+    }
+
     // HRTimer ticks from a beat to the second heart sound.
     private static int TicksToDub(DynHUD hud)
     {
@@ -80,4 +131,51 @@ public class DynHUDTests
         Assert.InRange(fast, 2, atRest - 1);
     }
 
+    [Fact]
+    public void VignetteShrinksFlashesOnDamageAndGoesBlackAtZero()
+    {
+        var hud = Load();
+        hud.Frame(16);
+        ped.Health = 60;
+        hud.Frame(16);
+        float width = Graphics.Size.Width;
+        Assert.Equal(Color.LightCoral, Graphics.Color);
+        Assert.InRange(width, 1280, 4 * 1280 - 1);
+        hud.Frame(16);
+        Assert.NotEqual(Color.LightCoral, Graphics.Color);
+
+        ped.isOnFire = true;
+        ped.Health = 50;
+        hud.Frame(16);
+        Assert.InRange(Graphics.Color.R, 64, 254);
+        Assert.Equal(0, Graphics.Color.G);
+        Assert.InRange(Graphics.Size.Width, 1280, width - 1);
+
+        ped.Health = 0;
+        hud.Frame(16);
+        Assert.Equal(new SizeF(1280, 720), Graphics.Size);
+        Assert.Equal(Color.Black, Graphics.Color);
+    }
+
+    [Fact]
+    public void RegenerationWaitsForCalmStopsAtOneAndAHalfRealHPAndPausesWhileHealing()
+    {
+        var hud = Load();
+        hud.Frame(16);
+        ped.Health = 20;
+        Run(hud, 490);
+        Assert.Equal(20, ped.Health);
+        Run(hud, 40);
+        int health = ped.Health;
+        Run(hud, 64);
+        Assert.Equal(health + 4, ped.Health);
+        Run(hud, 200);
+        Assert.Equal(30, ped.Health);
+
+        ped.Health = 60;
+        Run(hud, 29);
+        Assert.True(DynHUD.Healing);
+        Assert.Equal(60, ped.Health);
+        Assert.Equal(48, DynHUD.RealHP);
+    }
 }
