@@ -28,7 +28,13 @@ static class Program
             if (words.Length == 0) continue;
             var state = words.Skip(1).ToList();
             int? health = null;
-            if (!int.TryParse(words[0], out int frames) || frames < 0 || !state.All(w => States.Contains(w) || w.StartsWith("health=") && int.TryParse(w.Substring(7), out int h) && (health = h) != null))
+            bool read = int.TryParse(words[0], out int frames) && frames >= 0;
+            foreach (var w in state)
+            {
+                if (w.StartsWith("health=") && int.TryParse(w.Substring(7), out int h)) health = h;
+                else if (!States.Contains(w)) read = false;
+            }
+            if (!read)
             {
                 Console.WriteLine($"line {n + 1} cannot be read, skipped: {lines[n]}");
                 continue;
