@@ -278,9 +278,9 @@ public class DynHUD : Script
             }
             else
             {
-                // Alpha is 1, so this branch draws an almost invisible red layer; SheetColor then
-                // halves each frame until it snaps to zero.
-                e.Graphics.DrawSprite(HPSheet, Game.Resolution.Width / 2, Game.Resolution.Height / 2, (Game.Resolution.Width + ((Game.Resolution.Width * 3) * (float)Math.Pow(1.06, MainSqz - 100))) * (1.0F + (1.0F - BlackoutPower)), (Game.Resolution.Height + ((Game.Resolution.Height * 3) * (float)Math.Pow(1.06, HP - 100))) * (1.0F + (1.0F - BlackoutPower)), 0, Color.FromArgb(1, (SheetColor + (int)(BeatForce / (2.1 - ((100 - HP) * 0.015)))), 0, 0));
+                // The vignette is drawn opaque, black tinted by the red; SheetColor then halves
+                // each frame until it snaps to zero.
+                e.Graphics.DrawSprite(HPSheet, Game.Resolution.Width / 2, Game.Resolution.Height / 2, (Game.Resolution.Width + ((Game.Resolution.Width * 3) * (float)Math.Pow(1.06, MainSqz - 100))) * (1.0F + (1.0F - BlackoutPower)), (Game.Resolution.Height + ((Game.Resolution.Height * 3) * (float)Math.Pow(1.06, HP - 100))) * (1.0F + (1.0F - BlackoutPower)), 0, Color.FromArgb(255, (SheetColor + (int)(BeatForce / (2.1 - ((100 - HP) * 0.015)))), 0, 0));
                 if (SheetColor > 2)
                 {
                     SheetColor = (int)(SheetColor / 2);

@@ -143,6 +143,7 @@ public class DynHUDTests
         Assert.InRange(width, 1280, 4 * 1280 - 1);
         hud.Frame(16);
         Assert.NotEqual(Color.LightCoral, Graphics.Color);
+        Assert.Equal(255, Graphics.Color.A);
 
         ped.isOnFire = true;
         ped.Health = 50;
