@@ -273,14 +273,14 @@ public class DynHUD : Script
                 // 100 the sprite is four screens wide, and it shrinks toward one screen as health
                 // falls. Lower BlackoutPower multiplies the size by up to 2, pushing the dark edge
                 // off-screen.
-                e.Graphics.DrawSprite(HPSheet, Game.Resolution.Width / 2, Game.Resolution.Height / 2, (Game.Resolution.Width + ((Game.Resolution.Width * 3) * (float)Math.Pow(1.06, MainSqz - 100))) * (1.0F + (1.0F - BlackoutPower)), (Game.Resolution.Height + ((Game.Resolution.Height * 3) * (float)Math.Pow(1.06, HP - 100))) * (1.0F + (1.0F - BlackoutPower)), 0, System.Drawing.Color.LightCoral);
+                e.Graphics.DrawSprite(HPSheet, Game.Resolution.Width / 2, Game.Resolution.Height / 2, (Game.Resolution.Width + ((Game.Resolution.Width * 3) * (float)Math.Pow(1.06, MainSqz - 100))) * (1.0F + (1.0F - BlackoutPower)), (Game.Resolution.Height + ((Game.Resolution.Height * 3) * (float)Math.Pow(1.06, MainSqz - 100))) * (1.0F + (1.0F - BlackoutPower)), 0, System.Drawing.Color.LightCoral);
                 SheetColor = (int)(255 - (BeatForce / (2.1 - ((100 - HP) * 0.015))));
             }
             else
             {
                 // The vignette is drawn opaque, black tinted by the red; SheetColor then halves
                 // each frame until it snaps to zero.
-                e.Graphics.DrawSprite(HPSheet, Game.Resolution.Width / 2, Game.Resolution.Height / 2, (Game.Resolution.Width + ((Game.Resolution.Width * 3) * (float)Math.Pow(1.06, MainSqz - 100))) * (1.0F + (1.0F - BlackoutPower)), (Game.Resolution.Height + ((Game.Resolution.Height * 3) * (float)Math.Pow(1.06, HP - 100))) * (1.0F + (1.0F - BlackoutPower)), 0, Color.FromArgb(255, (SheetColor + (int)(BeatForce / (2.1 - ((100 - HP) * 0.015)))), 0, 0));
+                e.Graphics.DrawSprite(HPSheet, Game.Resolution.Width / 2, Game.Resolution.Height / 2, (Game.Resolution.Width + ((Game.Resolution.Width * 3) * (float)Math.Pow(1.06, MainSqz - 100))) * (1.0F + (1.0F - BlackoutPower)), (Game.Resolution.Height + ((Game.Resolution.Height * 3) * (float)Math.Pow(1.06, MainSqz - 100))) * (1.0F + (1.0F - BlackoutPower)), 0, Color.FromArgb(255, (SheetColor + (int)(BeatForce / (2.1 - ((100 - HP) * 0.015)))), 0, 0));
                 if (SheetColor > 2)
                 {
                     SheetColor = (int)(SheetColor / 2);
