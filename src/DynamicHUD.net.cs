@@ -3,8 +3,6 @@ using System.IO;
 using System.Drawing;
 using GTA;
 using GTA.Native;
-using NAudio;
-using NAudio.Dsp;
 using NAudio.Wave;
 
 namespace DynamicHUD.net
@@ -19,12 +17,12 @@ namespace DynamicHUD.net
 public class DynHUD : Script
 {
     private Texture HPSheet;
-    private static NAudio.Wave.WaveFileReader BeatStream = new WaveFileReader(Game.InstallFolder + "\\scripts\\DynamicHud\\Sounds\\Beat0.wav");
-    private static NAudio.Wave.WaveChannel32 BeatChannel = new WaveChannel32(BeatStream);
-    private static NAudio.Wave.DirectSoundOut BeatPlayer = new DirectSoundOut();
-    private static NAudio.Wave.WaveFileReader Beat2Stream = new WaveFileReader(Game.InstallFolder + "\\scripts\\DynamicHud\\Sounds\\Beat1.wav");
-    private static NAudio.Wave.WaveChannel32 Beat2Channel = new WaveChannel32(Beat2Stream);
-    private static NAudio.Wave.DirectSoundOut Beat2Player = new DirectSoundOut();
+    private static WaveFileReader BeatStream = new WaveFileReader(Game.InstallFolder + "\\scripts\\DynamicHud\\Sounds\\Beat0.wav");
+    private static WaveChannel32 BeatChannel = new WaveChannel32(BeatStream);
+    private static DirectSoundOut BeatPlayer = new DirectSoundOut();
+    private static WaveFileReader Beat2Stream = new WaveFileReader(Game.InstallFolder + "\\scripts\\DynamicHud\\Sounds\\Beat1.wav");
+    private static WaveChannel32 Beat2Channel = new WaveChannel32(Beat2Stream);
+    private static DirectSoundOut Beat2Player = new DirectSoundOut();
     private Timer BeatTimer;
     private Timer HRTimer;
     private Timer BPTimer;
@@ -273,7 +271,7 @@ public class DynHUD : Script
                 // 100 the sprite is four screens wide, and it shrinks toward one screen as health
                 // falls. Lower BlackoutPower multiplies the size by up to 2, pushing the dark edge
                 // off-screen.
-                e.Graphics.DrawSprite(HPSheet, Game.Resolution.Width / 2, Game.Resolution.Height / 2, (Game.Resolution.Width + ((Game.Resolution.Width * 3) * (float)Math.Pow(1.06, MainSqz - 100))) * (1.0F + (1.0F - BlackoutPower)), (Game.Resolution.Height + ((Game.Resolution.Height * 3) * (float)Math.Pow(1.06, MainSqz - 100))) * (1.0F + (1.0F - BlackoutPower)), 0, System.Drawing.Color.LightCoral);
+                e.Graphics.DrawSprite(HPSheet, Game.Resolution.Width / 2, Game.Resolution.Height / 2, (Game.Resolution.Width + ((Game.Resolution.Width * 3) * (float)Math.Pow(1.06, MainSqz - 100))) * (1.0F + (1.0F - BlackoutPower)), (Game.Resolution.Height + ((Game.Resolution.Height * 3) * (float)Math.Pow(1.06, MainSqz - 100))) * (1.0F + (1.0F - BlackoutPower)), 0, Color.LightCoral);
                 SheetColor = (int)(255 - (BeatForce / (2.1 - ((100 - HP) * 0.015))));
             }
             else
@@ -294,7 +292,7 @@ public class DynHUD : Script
         else
         {
             // HP of zero or below draws a plain black screen-size sheet.
-            e.Graphics.DrawSprite(HPSheet, Game.Resolution.Width / 2, Game.Resolution.Height / 2, Game.Resolution.Width, Game.Resolution.Height, 0, System.Drawing.Color.Black);
+            e.Graphics.DrawSprite(HPSheet, Game.Resolution.Width / 2, Game.Resolution.Height / 2, Game.Resolution.Width, Game.Resolution.Height, 0, Color.Black);
         }
 
     }
