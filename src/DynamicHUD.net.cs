@@ -46,7 +46,7 @@ public class DynHUD : Script
     public DynHUD()
     {
         // Settings are percentages; values outside 0-100 are clamped to 0-1.
-        BlackoutPower = (float)(Settings.GetValueInteger("Blackout Power", "variables", 100) * 0.01F);
+        BlackoutPower = Settings.GetValueInteger("Blackout Power", "variables", 100) * 0.01F;
         if (BlackoutPower < 0.0F)
         {
             BlackoutPower = 0F;
@@ -56,7 +56,7 @@ public class DynHUD : Script
             BlackoutPower = 1F;
         }
 
-        BeatVolume = (float)(Settings.GetValueInteger("Heartbeat Volume", "variables", 50) * 0.01F);
+        BeatVolume = Settings.GetValueInteger("Heartbeat Volume", "variables", 50) * 0.01F;
         if (BeatVolume < 0.0F)
         {
             BeatVolume = 0F;
@@ -281,7 +281,7 @@ public class DynHUD : Script
                 e.Graphics.DrawSprite(HPSheet, Game.Resolution.Width / 2, Game.Resolution.Height / 2, (Game.Resolution.Width + ((Game.Resolution.Width * 3) * (float)Math.Pow(1.06, MainSqz - 100))) * (1.0F + (1.0F - BlackoutPower)), (Game.Resolution.Height + ((Game.Resolution.Height * 3) * (float)Math.Pow(1.06, MainSqz - 100))) * (1.0F + (1.0F - BlackoutPower)), 0, Color.FromArgb(255, (SheetColor + (int)(BeatForce / (2.1 - ((100 - HP) * 0.015)))), 0, 0));
                 if (SheetColor > 2)
                 {
-                    SheetColor = (int)(SheetColor / 2);
+                    SheetColor = SheetColor / 2;
                 }
                 else
                 {
