@@ -68,7 +68,7 @@ public class DynHUD : Script
 
         debug = Settings.GetValueBool("Debug Mode", "variables", false);
 
-        PerFrameDrawing += new GraphicsEventHandler(gfxDraw);
+        PerFrameDrawing += gfxDraw;
         HPSheet = new Texture(File.ReadAllBytes(".\\scripts\\DynamicHud\\Blackout.png"));
 
         BeatTimer = new Timer();
@@ -117,7 +117,7 @@ public class DynHUD : Script
         // HRMod decays 2 per tick; the later additions can still lift it again in the same tick.
         if (HRMod > 0)
         {
-            HRMod += -2;
+            HRMod -= 2;
         }
         else
         {
@@ -260,7 +260,7 @@ public class DynHUD : Script
             // Lub-shrink on each beat: 1.0472^(100-HP)-1 is 0 at full health, so the vignette only
             // pulses once health is missing; at HP 50 the factor is about 9.0, so BeatForce 100
             // pulls MainSqz about 9 points below HP.
-            MainSqz = HP - (int)(BeatForce * ((Math.Pow(1.0472, 0 - (HP - 100)) - 1) * 0.01));
+            MainSqz = HP - (int)(BeatForce * ((Math.Pow(1.0472, 100 - HP) - 1) * 0.01));
 
             // The red tint is SheetColor plus a beat term whose divisor drops from 2.1 at full
             // health to 0.6 at zero, so weak hearts flash stronger. Above 255 the fixed LightCoral
@@ -303,7 +303,7 @@ public class DynHUD : Script
         if (Game.LocalPlayer.Character.isAlive)
         {
             // Rewinds the same reader on every beat, and Init runs again each time before Play.
-            BeatStream.CurrentTime = TimeSpan.FromSeconds(0);
+            BeatStream.CurrentTime = TimeSpan.Zero;
             BeatChannel.Volume = (0.4F * BeatVolume) * BPressure;
             BeatPlayer.Init(BeatChannel);
             BeatPlayer.Play();
@@ -314,7 +314,7 @@ public class DynHUD : Script
     {
         if (Game.LocalPlayer.Character.isAlive)
         {
-            Beat2Stream.CurrentTime = TimeSpan.FromSeconds(0);
+            Beat2Stream.CurrentTime = TimeSpan.Zero;
             Beat2Channel.Volume = (0.1F * BeatVolume) * BPressure;
             Beat2Player.Init(Beat2Channel);
             Beat2Player.Play();
