@@ -352,6 +352,6 @@ public class DynHUD : Script
 
     private static bool isCharFighting(Ped ped)
     {
-        return Function.Call<bool>("IS_CHAR_IN_MELEE_COMBAT", Game.LocalPlayer.Character);
+        return Function.Call<bool>("IS_CHAR_IN_MELEE_COMBAT", ped);
     }
 }
